@@ -8,9 +8,10 @@ namespace Keysight.NativeMemory.Arrays
     sealed class HeapMemoryHandle : SafeHandle
     {
         /// <summary>
-        /// ownsHandle is true, so releasing this handle calls HeapDestroy on it.
+        /// ownsHandle is false, because the handle is the process heap, which must never be passed
+        /// to HeapDestroy.
         /// </summary>
-        public HeapMemoryHandle(IntPtr handle) : base(handle, true)
+        public HeapMemoryHandle(IntPtr handle) : base(handle, false)
         {
         }
 

@@ -321,18 +321,17 @@ namespace Keysight.NativeMemory.Arrays
 
             lock (_syncRoot)
             {
-                // The count is set first because SizeInBytes reads it. Both allocation calls
-                // zero-fill, so new elements start at 0.
-                this._count = newSize;
-
+                // The count is set only after the allocation succeeds, so a failed one leaves the
+                // array as it was. Both allocation calls zero-fill, so new elements start at 0.
                 if (_unmanagedArray == null)
                 {
-                    _unmanagedArray = HeapMemory.AllocateMemory(SizeInBytes);
+                    _unmanagedArray = HeapMemory.AllocateMemory(newSize * TypeSize);
                 }
                 else
                 {
-                    _unmanagedArray = HeapMemory.ReallocateMemory(_unmanagedArray, SizeInBytes);
+                    _unmanagedArray = HeapMemory.ReallocateMemory(_unmanagedArray, newSize * TypeSize);
                 }
+                this._count = newSize;
             }
             if (_unmanagedArray == null)
             {
@@ -400,6 +399,10 @@ namespace Keysight.NativeMemory.Arrays
         bool ICollection<T>.Remove(T item)
         {
             NullPtrCheck();
+            if (IsFixedSize)
+            {
+                throw new NotSupportedException("Cannot remove items from a fixed-size array");
+            }
             lock (_syncRoot)
             {
                 int index = IndexOf(item);
@@ -424,6 +427,10 @@ namespace Keysight.NativeMemory.Arrays
         void IList<T>.Insert(int index, T item)
         {
             NullPtrCheck();
+            if (IsFixedSize)
+            {
+                throw new NotSupportedException("Cannot insert items into a fixed-size array");
+            }
             if (index < 0)
             {
                 throw new ArgumentOutOfRangeException("index(" + index + ") must be >= 0");
@@ -452,6 +459,10 @@ namespace Keysight.NativeMemory.Arrays
         void IList<T>.RemoveAt(int index)
         {
             NullPtrCheck();
+            if (IsFixedSize)
+            {
+                throw new NotSupportedException("Cannot remove items from a fixed-size array");
+            }
             if (index < 0)
             {
                 throw new ArgumentOutOfRangeException("index(" + index + ") must be >= 0");
@@ -477,6 +488,10 @@ namespace Keysight.NativeMemory.Arrays
         #region ICollection<T> Members
         void ICollection<T>.Add(T item)
         {
+            if (IsFixedSize)
+            {
+                throw new NotSupportedException("Cannot add items into a fixed-size array");
+            }
             lock (_syncRoot)
             {
                 this.Resize(_count + 1);
@@ -487,9 +502,10 @@ namespace Keysight.NativeMemory.Arrays
 
         public unsafe void Clear()
         {
-            // Zeroes the whole heap block as reported by HeapSize, which can be larger than
-            // SizeInBytes. The count is not changed.
-            HeapMemory.InitializeMemoryToZero(_unmanagedArray);
+            // Zeroes this array's own elements only, since a slice or wrapped pointer is not the
+            // start of a heap block. The count is not changed.
+            NullPtrCheck();
+            NativeMethods.ZeroMemory(new IntPtr(_unmanagedArray), new IntPtr(SizeInBytes));
         }
 
         public IEnumerator<T> GetEnumerator()
@@ -558,7 +574,7 @@ namespace Keysight.NativeMemory.Arrays
 
         public bool IsFixedSize
         {
-            get { return false; }
+            get { return !IsMemoryOwner; }
         }
         #endregion
 

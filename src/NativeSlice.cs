@@ -51,16 +51,16 @@ namespace Keysight.NativeMemory.Arrays
         {
             get
             {
-                // _parent is always set by the internal constructors, so this normally reduces to
-                // a direct base read.
-                if (_parent != null || ParentHandle != IntPtr.Zero)
+                // Once the parent is disposed its Handle is zero, and reads give default(T)
+                // instead of touching freed memory.
+                if (_parent != null && ParentHandle != IntPtr.Zero)
                     return base[index];
                 else
                     return default(T);
             }
             set
             {
-                if (_parent != null || ParentHandle != IntPtr.Zero)
+                if (_parent != null && ParentHandle != IntPtr.Zero)
                     base[index] = value;
                 else
                     throw new InvalidOperationException();
@@ -117,8 +117,8 @@ namespace Keysight.NativeMemory.Arrays
         }
 
         /// <summary>
-        /// Hides the base IsFixedSize, so the answer depends on the static type. Accessed through a
-        /// NativeArray reference, it reports false.
+        /// Hides the base IsFixedSize. Accessed through a NativeArray reference, it also reports true,
+        /// because a slice does not own its memory.
         /// </summary>
         public bool IsFixedSize
         {
@@ -165,7 +165,7 @@ namespace Keysight.NativeMemory.Arrays
         {
             get
             {
-                if (_parent != null || ParentHandle != IntPtr.Zero)
+                if (_parent != null && ParentHandle != IntPtr.Zero)
                     return base[index];
                 else
                     return default(T);

@@ -140,6 +140,9 @@ namespace NativeMemory.Arrays.Tests
             var doubles = new DoubleArray(new[] { 1.0, 2, 3 });
             doubles.Clear();
             Assert.Equal(new double[3], doubles);
+            var parent = new DoubleArray(new[] { 1.0, 2, 3, 4 });
+            parent.Slice(1, 2).Clear();
+            Assert.Equal(new[] { 1.0, 0, 0, 4 }, parent);
         }
 
         [Fact]
@@ -213,6 +216,12 @@ namespace NativeMemory.Arrays.Tests
                 wrapped[1] = 7;
                 Assert.Equal(7, Marshal.ReadInt32(memory, sizeof(int)));
                 wrapped.Resize(10);
+                IList<int> list = wrapped;
+                Assert.True(wrapped.IsFixedSize);
+                Assert.Throws<NotSupportedException>(() => list.Add(8));
+                Assert.Throws<NotSupportedException>(() => list.Insert(0, 8));
+                Assert.Throws<NotSupportedException>(() => list.Remove(5));
+                Assert.Throws<NotSupportedException>(() => list.RemoveAt(0));
                 Assert.Equal(new[] { 5, 7 }, wrapped);
                 wrapped.Dispose();
                 Assert.Equal(5, Marshal.ReadInt32(memory));
@@ -237,6 +246,13 @@ namespace NativeMemory.Arrays.Tests
             Assert.Equal(new[] { 3.0, 4 }, copied);
             middle.Dispose();
             Assert.Equal(20, parent[1]);
+
+            var last = parent.Slice(3);
+            var lastReadOnly = parent.ReadOnlySlice(3);
+            parent.Dispose();
+            Assert.Equal(0, last[0]);
+            Assert.Equal(0, lastReadOnly[0]);
+            Assert.Throws<InvalidOperationException>(() => last[0] = 1);
         }
 
         [Fact]
@@ -266,6 +282,7 @@ namespace NativeMemory.Arrays.Tests
             Assert.Throws<ObjectDisposedException>(() => ints.IndexOf(1));
             Assert.Throws<ObjectDisposedException>(() => ints.GetEnumerator().MoveNext());
             Assert.Throws<ObjectDisposedException>(() => ((ICollection<int>)ints).CopyTo(new int[2], 0));
+            Assert.Throws<ObjectDisposedException>(() => ints.Clear());
             ints.Dispose();
         }
 

@@ -50,11 +50,10 @@ namespace Keysight.NativeMemory.Arrays
             return newBlock;
         }
 
-        public static unsafe void InitializeMemoryToZero(void* block)
+        public static unsafe void InitializeMemoryToZero(void* block, int sizeInBytes)
         {
-            // Clears the full size the heap reports for the block, which can exceed the size that
-            // was requested.
-            NativeMethods.ZeroMemory(new IntPtr(block), new IntPtr(SizeOf(block)));
+            // Clears the given size, so the block can also be a slice or memory owned elsewhere.
+            NativeMethods.ZeroMemory(new IntPtr(block), new IntPtr(sizeInBytes));
         }
 
         public static unsafe int SizeOf(void* block)

@@ -505,7 +505,7 @@ namespace Keysight.NativeMemory.Arrays
             // Zeroes this array's own elements only, since a slice or wrapped pointer is not the
             // start of a heap block. The count is not changed.
             NullPtrCheck();
-            NativeMethods.ZeroMemory(new IntPtr(_unmanagedArray), new IntPtr(SizeInBytes));
+            HeapMemory.InitializeMemoryToZero(_unmanagedArray, SizeInBytes);
         }
 
         public IEnumerator<T> GetEnumerator()

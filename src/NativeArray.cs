@@ -199,20 +199,17 @@ namespace Keysight.NativeMemory.Arrays
                 {
                     case ArrayType.DoubleType:
                         {
-                            double dblValue = Convert.ToDouble(value);
-                            *((double*)_unmanagedArray + index) = dblValue;
+                            *((double*)_unmanagedArray + index) = Convert.ToDouble(value);
                             break;
                         }
                     case ArrayType.FloatType:
                         {
-                            float fltValue = Convert.ToSingle(value);
-                            *((float*)_unmanagedArray + index) = fltValue;
+                            *((float*)_unmanagedArray + index) = Convert.ToSingle(value);
                             break;
                         }
                     case ArrayType.IntegerType:
                         {
-                            int intValue = Convert.ToInt32(value);
-                            *((int*)_unmanagedArray + index) = intValue;
+                            *((int*)_unmanagedArray + index) = Convert.ToInt32(value);
                             break;
                         }
                     default: throw new NotSupportedException(ToString() + " is not a supported generic array");
@@ -380,8 +377,7 @@ namespace Keysight.NativeMemory.Arrays
         public bool Contains(T item)
         {
             NullPtrCheck();
-            int index = IndexOf(item);
-            return (index >= 0);
+            return IndexOf(item) >= 0;
         }
 
         public int Count

@@ -75,7 +75,7 @@ namespace Keysight.NativeMemory.Arrays
             InitTypeSize();
             _count = count;
             _unmanagedArray = dataPtr.ToPointer();
-            _arrayHandle = new IntPtr(dataPtr.ToPointer());
+            _arrayHandle = dataPtr;
         }
 
         // Needed so derived classes can do serialization

@@ -4,22 +4,15 @@ using System.Runtime.InteropServices;
 namespace Keysight.NativeMemory.Arrays
 {
     /// <summary>
-    /// Typed copies into and out of native arrays, one overload for each element type, so that no
-    /// value is boxed. Callers size the target before they copy into it.
+    /// Copies into and out of native arrays. The managed-array copies have one overload for each
+    /// element type, so that no value is boxed. Callers size the target before they copy into it.
     /// </summary>
     static class NativeArray
     {
-        public static unsafe void CopyFrom(NativeArray<double> target, NativeArray<double> source)
-        {
-            HeapMemory.Copy(source.Handle.ToPointer(), target.Handle.ToPointer(), source.SizeInBytes);
-        }
-
-        public static unsafe void CopyFrom(NativeArray<float> target, NativeArray<float> source)
-        {
-            HeapMemory.Copy(source.Handle.ToPointer(), target.Handle.ToPointer(), source.SizeInBytes);
-        }
-
-        public static unsafe void CopyFrom(NativeArray<int> target, NativeArray<int> source)
+        /// <summary>
+        /// One body serves every element type, because a native-to-native copy moves bytes only.
+        /// </summary>
+        public static unsafe void CopyFrom<T>(NativeArray<T> target, NativeArray<T> source)
         {
             HeapMemory.Copy(source.Handle.ToPointer(), target.Handle.ToPointer(), source.SizeInBytes);
         }
